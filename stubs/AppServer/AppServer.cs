@@ -91,11 +91,6 @@ namespace AppServer
             return sw.ToString();
         }
 
-        static string Nombre(string provider)
-        {
-            return "\"" + provider.Replace("\"", "\"\"") + "\"";
-        }
-
         void Sesion()
         {
             if (login == null)
@@ -189,7 +184,7 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Sesion();
-            string sql = CommandText == "" ? "select * from " + Nombre(ProviderName) : CommandText;
+            string sql = CommandText == "" ? "select * from " + ProviderName : CommandText;
             IEnumerable<object> valores = Params.Length == 1 && "".Equals(Params[0]) ? new object[0] : Params;
             return Xml(Ejecutar(sql, valores, out RecsOut));
         }
@@ -200,14 +195,14 @@ namespace AppServer
             DataTable tabla = new DataTable();
             tabla.ReadXml(new StringReader((string)Delta));
             DataTable errores = tabla.Clone();
-            string columnas = string.Join(", ", tabla.Columns.Cast<DataColumn>().Select(c => Nombre(c.ColumnName)));
+            string columnas = string.Join(", ", tabla.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             string marcas = string.Join(", ", tabla.Columns.Cast<DataColumn>().Select(c => "?"));
             foreach (DataRow fila in tabla.Rows)
             {
                 try
                 {
                     int filas;
-                    Ejecutar("insert or replace into " + Nombre(ProviderName) + " (" + columnas + ") values (" + marcas + ")", fila.ItemArray, out filas);
+                    Ejecutar("insert or replace into " + ProviderName + " (" + columnas + ") values (" + marcas + ")", fila.ItemArray, out filas);
                 }
                 catch (SqliteException)
                 {
@@ -229,7 +224,7 @@ namespace AppServer
         {
             Sesion();
             int filas;
-            DataTable tabla = Ejecutar("select * from " + Nombre(ProviderName) + " where 0", new object[0], out filas);
+            DataTable tabla = Ejecutar("select * from " + ProviderName + " where 0", new object[0], out filas);
             return string.Join(",", tabla.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         }
 
