@@ -5,6 +5,9 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
 
+// Mono's System.Configuration, read by every ServiceHost and ChannelFactory, is not thread-safe.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ClientBridge.Tests
 {
     /// <summary>
@@ -76,6 +79,9 @@ namespace ClientBridge.Tests
         [Fact]
         public void SetAppserverYProgramLogin_ClaveErradaRetornaUnoYSinSesionLasLlamadasFallan_ClaveCorrectaRetornaCero()
         {
+            // Mono's net.tcp listener can stall when two sessions are open at once: close the
+            // test's own session first.
+            bridge.Dispose();
             AppServerBridge otro = new AppServerBridge();
             otro.Set_Appserver("localhost:" + servidor.Puerto, "KNmRpsuiWCF");
             object dataout;
@@ -197,9 +203,8 @@ namespace ClientBridge.Tests
         [Fact]
         public void Dispose_CierraElCanal()
         {
-            AppServerBridge otro = Servidor.Conectar(servidor.Puerto);
-            otro.Dispose();
-            Assert.Throws<COMException>(() => otro.BuscarFechaServidor());
+            bridge.Dispose();
+            Assert.Throws<COMException>(() => bridge.BuscarFechaServidor());
         }
     }
 
@@ -210,14 +215,15 @@ namespace ClientBridge.Tests
         {
             int puerto = Servidor.PuertoLibre();
             ServiceHost host = AppServer.AppServer.Iniciar(puerto, "ana:secreta");
-            AppServerBridge a = Servidor.Conectar(puerto);
-            AppServerBridge b = Servidor.Conectar(puerto);
-            host.Close();
-            host = AppServer.AppServer.Iniciar(puerto, "ana:secreta");
+            AppServerBridge bridge = Servidor.Conectar(puerto);
             try
             {
-                Assert.Contains("<n>7</n>", (string)Servidor.Sql(a, "select ? as n", 7));
-                COMException ex = Assert.Throws<COMException>(() => b.AS_GetProviderNames());
+                host.Close();
+                host = AppServer.AppServer.Iniciar(puerto, "ana:secreta");
+                Assert.Contains("<n>7</n>", (string)Servidor.Sql(bridge, "select ? as n", 7));
+                host.Close();
+                host = AppServer.AppServer.Iniciar(puerto, "ana:secreta");
+                COMException ex = Assert.Throws<COMException>(() => bridge.AS_GetProviderNames());
                 Assert.Equal("System.TimeoutException" + "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
             }
             finally
