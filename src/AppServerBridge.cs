@@ -680,7 +680,10 @@ namespace ClientBridge
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Every call creates a new channel from the given values and replaces the current one.
+            // Every call aborts the current channel and replaces it with a new one from the given
+            // values, so a reconnect does not leave the old session and its factory open.
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 

@@ -14,14 +14,13 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// Abre el canal en net.tcp://valueA/valueB
+        /// Abre el canal en net.tcp://valueA/valueB; su fábrica se cierra junto con el canal
         /// </summary>
         /// <param name="valueA">IP[:Puerto]</param>
         /// <param name="valueB">Nombre del Servicio</param>
         public ServiceWrapper(string valueA, string valueB)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
-            Channel = factory.CreateChannel();
+            Channel = ChannelFactory<T>.CreateChannel(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
         }
     }
 }
