@@ -623,30 +623,23 @@ namespace ClientBridge
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // Reconnect, log in again, and resend the same input once. The retry uses pDataIN
-                // again rather than datain, because datain is not definitely assigned in this
-                // catch.
+                // Reconnect, log in again, and resend the same input once. The retry casts pDataIN
+                // again, because datain is not definitely assigned in this catch.
                 InicializaServer();
 
-                object[] datain2;
-                object[] dataout2;
-
-                datain2 = (object[])pDataIN;
-                int iResp2 = com.EjecutarSQL(datain2, out dataout2, out pStError);
-                pDataOUT = dataout2;
-                return iResp2;
+                datain = (object[])pDataIN;
+                iResp = com.EjecutarSQL(datain, out dataout, out pStError);
+                pDataOUT = dataout;
+                return iResp;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
 
-                object[] datain3;
-                object[] dataout3;
-
-                datain3 = (object[])pDataIN;
-                int iResp3 = com.EjecutarSQL(datain3, out dataout3, out pStError);
-                pDataOUT = dataout3;
-                return iResp3;
+                datain = (object[])pDataIN;
+                iResp = com.EjecutarSQL(datain, out dataout, out pStError);
+                pDataOUT = dataout;
+                return iResp;
             }
             catch (Exception ex)
             {
