@@ -127,7 +127,7 @@ namespace ClientBridge
 
             // The contract needs object[]. Arrays pass as they are, and any other value is
             // wrapped. For example, Params = 5 is sent as {5}, and DBNull is sent as {""}.
-            if (Params is object[] && (Params is DBNull) == false)
+            if (Params is object[])
                 args = (object[])Params;
             else
             {
