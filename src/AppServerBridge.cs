@@ -546,8 +546,7 @@ namespace ClientBridge
             try
             {
                 object[] InArray = (object[])pDataIN;
-                int iResp = com.GenerarRMT(InArray);
-                return iResp;
+                return com.GenerarRMT(InArray);
             }
             catch (System.ServiceModel.FaultException ex)
             {
